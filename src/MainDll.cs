@@ -168,7 +168,7 @@ namespace TalveLia
         [DllExport("getValue", CallingConvention = CallingConvention.Winapi)]
         public static double getValue(int lp, double H, double L, double O, double C)
         {
-            if (!isLicenceOk) return 0;
+            if (!getStatus()) return 0;
             else if (lp == 1) return C;
             else if (lp == 2) return C;
             else if (lp == 3) return C;
