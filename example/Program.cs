@@ -17,10 +17,12 @@ namespace Example
             object result = Export("License").Invoke(null, new object[] { args[0], args[1], args[2], "Security", true });
             Console.WriteLine("License: " + result);
 
+            MethodInfo getValue = Export("getValue");
+            object[] bar = { 0, Parse(args[3]), Parse(args[4]), Parse(args[5]), Parse(args[6]) };
             for (int lp = 1; lp <= 8; lp++)
             {
-                object[] bar = { lp, Parse(args[3]), Parse(args[4]), Parse(args[5]), Parse(args[6]) };
-                Console.WriteLine("getValue " + lp + ": " + Export("getValue").Invoke(null, bar));
+                bar[0] = lp;
+                Console.WriteLine("getValue " + lp + ": " + getValue.Invoke(null, bar));
             }
         }
 
