@@ -20,6 +20,7 @@ namespace TalveLia
             try
             {
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler((sender, args) => {
+               if (new AssemblyName(args.Name).Name != "Newtonsoft.Json") return null;
                using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TalveLia.Newtonsoft.Json.dll"))
                {
                    byte[] temporary = new byte[stream.Length];

@@ -28,6 +28,7 @@ namespace Tests
 
             Assembly json = Assembly.Load("Newtonsoft.Json, Version=13.0.0.0, Culture=neutral, PublicKeyToken=30ad4fe6b2a6aeed");
             Assert.Equal("Newtonsoft.Json", json.GetName().Name);
+            Assert.Throws<FileNotFoundException>(() => Assembly.Load("NoSuchAssembly"));
         }
 
         [Fact]
