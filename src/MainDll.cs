@@ -23,9 +23,9 @@ namespace TalveLia
                if (new AssemblyName(args.Name).Name != "Newtonsoft.Json") return null;
                using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TalveLia.Newtonsoft.Json.dll"))
                {
-                   byte[] temporary = new byte[stream.Length];
-                   stream.Read(temporary, 0, temporary.Length);
-                   return Assembly.Load(temporary);
+                   byte[] assemblyBytes = new byte[stream.Length];
+                   stream.Read(assemblyBytes, 0, assemblyBytes.Length);
+                   return Assembly.Load(assemblyBytes);
                }
            });
             }
